@@ -115,7 +115,7 @@ namespace Subassembly
                 // Compile errors become an exception, which escapes the static constructor.
                 if (compilerResult.Errors.HasErrors)
                 {
-                    throw new System.ApplicationException("Failed to compile assembly from source!" + compilerResult.Errors.ToString());
+                    throw new System.ApplicationException("Failed to compile assembly from source!" + Environment.NewLine + string.Join(Environment.NewLine, System.Linq.Enumerable.Cast<System.CodeDom.Compiler.CompilerError>(compilerResult.Errors)));
                 }
             }
         }
