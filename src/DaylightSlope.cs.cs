@@ -77,15 +77,15 @@ namespace Subassembly
 
         #region initialize members of this class
         /// <summary>
-        /// Any load or lookup failure is swallowed, leaving the method fields null; the forwarding
-        /// methods then throw on first call.
+        /// Any load, lookup or construction failure escapes as an exception that names the library
+        /// and carries the cause.
         /// </summary>
         private static void InitializeMethods(string dllFile)
         {
             try
             {
                 var subassemblyAssembly = System.Reflection.Assembly.LoadFrom(dllFile);
-                // Passing true makes a missing type throw, which the catch below absorbs.
+                // Passing true makes a missing type throw, which the catch below passes on.
                 var type = subassemblyAssembly.GetType("Autodesk.SubassemblyComposer.CivilRuntime.DaylightSlope", true);
 
                 _DrawMethod = type.GetMethod("Draw");
@@ -95,9 +95,9 @@ namespace Subassembly
                 // One shared instance serves every DaylightSlope object.
                 _subassemblyProxy = Activator.CreateInstance(type);
             }
-            catch(Exception)
+            catch(Exception e)
             {
-
+                throw new System.ApplicationException("Failed to load the proxy type from " + dllFile + "!", e);
             }
         }
 

@@ -111,7 +111,7 @@ namespace Subassembly.Tests
             Start(true);
 
             WriteTemplate(_original.Replace("class %SubassemblyClassName_Proxy%", "class Other"), DateTime.Now.AddHours(1));
-            Assert.Contains("NullReferenceException", Start(false));
+            Assert.Contains("TypeLoadException", Start(false));
         }
     }
 }
