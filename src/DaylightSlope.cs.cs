@@ -59,9 +59,9 @@ namespace Subassembly
 
                 var WindowsFormsDll = "System.Windows.Forms.dll";
                 var CSharpDll = "Microsoft.CSharp.dll";
-                var MscorlibDll = "System.dll";
+                var SystemDll = "System.dll";
 
-                string[] assembliesReferenced = new string[] { WindowsFormsDll, CSharpDll, MscorlibDll };
+                string[] assembliesReferenced = new string[] { WindowsFormsDll, CSharpDll, SystemDll };
 
                 // The old library is removed before compiling, so a failed compile leaves no
                 // library and the next start tries again.
