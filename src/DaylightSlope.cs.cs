@@ -42,9 +42,9 @@ namespace Subassembly
             {
                 if(System.IO.File.Exists(templateFilePath))
                 {
-                    var dllCreationDateTime = System.IO.File.GetLastWriteTime(proxyDllFilePath);
-                    var templateCreationDateTime = System.IO.File.GetLastWriteTime(templateFilePath);
-                    if (dllCreationDateTime < templateCreationDateTime)
+                    var dllLastWriteTime = System.IO.File.GetLastWriteTime(proxyDllFilePath);
+                    var templateLastWriteTime = System.IO.File.GetLastWriteTime(templateFilePath);
+                    if (dllLastWriteTime < templateLastWriteTime)
                         willGenerate = true;
                 }
             }
